@@ -120,7 +120,7 @@ namespace WaterGardensKoi {
     // radians is the golden angle, which spreads fish sharing a spot apart.
     Vector3 away=dist<.025f
      ?new(Mathf.Cos(index*2.39996f),0,Mathf.Sin(index*2.39996f))
-     :new(current.x-b.x,0,current.z-b.z)/dist;
+     :new Vector3(current.x-b.x,0,current.z-b.z)/dist;
     float closeness=1-dist/1.6f;
     // Quadratic falloff: full 1.6 at contact, 0 at 1.6 m. For example, at 0.8 m the push is
     // 1.6*.25=.4.
