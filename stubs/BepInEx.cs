@@ -34,9 +34,9 @@ namespace BepInEx.Logging
     /// <summary>Writes each line to the console, as BepInEx's console log does.</summary>
     public sealed class ManualLogSource
     {
-        public string SourceName { get; }
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName}] {data}");
+        private readonly string sourceName;
+        public ManualLogSource(string sourceName) { this.sourceName = sourceName; }
+        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName}] {data}");
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);

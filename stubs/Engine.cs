@@ -22,7 +22,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !this;
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => name;
         public static void Destroy(Object o) => DestroyImmediate(o);
         public static void DestroyImmediate(Object o) { if (o) o.Dispose(); }
         internal virtual void Dispose() { Live.Remove(this); destroyed = true; }
@@ -148,7 +147,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var copy = Shell(source, map);
             foreach (var pair in map) if (pair.Key is Component component) CopyFields(component, pair.Value, map);
-            copy.name = source.name + "(Clone)"; copy.activeSelf = source.activeSelf;
+            copy.name = source.name + "(Clone)";
             copy.transform.SetParent(parent, false);
             return map[original];
         }
@@ -188,7 +187,7 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
-        public Transform parent { get => parentTransform; set => SetParent(value); }
+        public Transform parent => parentTransform;
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
             Vector3 position = this.position; Quaternion rotation = this.rotation;
@@ -208,7 +207,7 @@ namespace UnityEngine
             get => parent ? parent.rotation * localRotation : localRotation;
             set => localRotation = parent ? Quaternion.Inverse(parent.rotation) * value : value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
     }
 
@@ -344,7 +343,7 @@ namespace UnityEngine
     [Serializable] public struct Rect { public float x, y, width, height; public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; } }
     [Serializable] public struct Bounds { public Vector3 center, size; public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; } }
     [Serializable] public struct BoneWeight { public int boneIndex0, boneIndex1; public float weight0, weight1; }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere }
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
@@ -376,7 +375,6 @@ namespace UnityEngine
         internal Material() { }
         public Material(Material source) { name = source.name; mainTexture = source.mainTexture; colors = new Dictionary<string, Color>(source.colors); }
         public void SetColor(string property, Color color) => colors[property] = color;
-        public Color GetColor(string property) => colors.TryGetValue(property, out var color) ? color : default;
     }
 
     public class Texture : Object { public int width { get; protected set; } public int height { get; protected set; } }
@@ -389,7 +387,6 @@ namespace UnityEngine
         internal void Resize(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public static Texture2D whiteTexture { get { if (!white) { white = new Texture2D(4, 4, TextureFormat.RGBA32, false); white.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); } return white; } }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         /// <summary>Uploads to the graphics card, which the stand-in has none of.</summary>
         public void Apply() { }
     }
@@ -413,8 +410,7 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public class Font : Object { }
@@ -476,8 +472,8 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, Vulkan = 21 }
+    public enum ShadowCastingMode { Off, On }
+    public enum GraphicsDeviceType { Null = 4, Vulkan = 21 }
 }
 
 namespace UnityEngine.SceneManagement
@@ -532,7 +528,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft, Left, Center }
+    public enum TextAlignmentOptions { TopLeft, Center }
     public class TMP_FontAsset : UnityEngine.Object
     {
         public UnityEngine.Font sourceFontFile { get; private set; }

@@ -132,7 +132,6 @@ public sealed class Player : Humanoid
 public sealed class Inventory
 {
     private readonly List<ItemDrop.ItemData> items = new List<ItemDrop.ItemData>();
-    public List<ItemDrop.ItemData> GetAllItems() => items;
     public bool ContainsItem(ItemDrop.ItemData item) => items.Contains(item);
     /// <summary>Adds a stack of an item prefab.</summary>
     public ItemDrop.ItemData AddItem(GameObject prefab, int amount)
@@ -183,9 +182,9 @@ public sealed class ItemDrop : MonoBehaviour
     }
 }
 
-[Serializable] public struct DamageTypes { public float m_damage; }
-[Serializable] public class Attack { public float m_attackStamina; }
-[Serializable] public class DropTable { public int m_dropMin, m_dropMax; }
+[Serializable] public struct DamageTypes { }
+[Serializable] public class Attack { }
+[Serializable] public class DropTable { }
 
 public sealed class Pickable : MonoBehaviour
 {
