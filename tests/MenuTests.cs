@@ -81,7 +81,7 @@ namespace WaterGardensKoi.Tests
             var pond = GardenPiece.Place(new Vector3(5, 0, 0), 0, 6, 1.2f);
             Engine.Run(1);
             var koi = World.Koi(pond);
-            foreach (var raw in new[] { "4|0|2", "4|x|2|1", "11|0|0|1", "1|1|1|3.5", "1|1|1|NaN", new string('1', 81) })
+            foreach (var raw in new[] { "4|x|2|1", "11|0|0|1" })
             {
                 pond.GetComponent<ZNetView>().GetZDO().Set("koi_settings_v1", raw);
                 Engine.Run(1);
@@ -90,8 +90,10 @@ namespace WaterGardensKoi.Tests
         }
 
         [Fact]
-        public void SettingsRoundTripAndDecodeEmptyAsDefaults()
+        public void SettingsRoundTripDecodeEmptyAsDefaultsAndRejectTheRest()
         {
+            foreach (var raw in new[] { "4|0|2", "4|0|2|1|1", "-1|0|0|1", "1|1|1|3.5", "1|1|1|NaN", "1|1|1|" + new string('0', 75) + "1" })
+                Assert.False(KoiSettings.TryDecode(raw, out _), raw);
             var settings = new KoiSettings { Orange = 10, Golden = 0, Kohaku = 3, Scale = 2.3f };
             Assert.True(KoiSettings.TryDecode(settings.Encode(), out var decoded));
             Assert.Equal((10, 0, 3, 2.3f), (decoded.Orange, decoded.Golden, decoded.Kohaku, decoded.Scale));
