@@ -1,14 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
-using HarmonyLib;
-using Jotunn.Configs;
-using Jotunn.Entities;
 using Jotunn.Managers;
-using RunicLilyPads;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -3,7 +3,6 @@ using HarmonyLib;
 using RunicLilyPads;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace WaterGardensKoi

@@ -1,19 +1,4 @@
-using BepInEx;
-using BepInEx.Bootstrap;
-using HarmonyLib;
-using Jotunn.Configs;
-using Jotunn.Entities;
-using Jotunn.Managers;
-using RunicLilyPads;
 using System;
-using System.Linq;
-using System.Reflection.Emit;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Rendering;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace WaterGardensKoi
 {

@@ -5,7 +5,7 @@ using Jotunn.Entities;
 using Jotunn.Managers;
 using Jotunn.Utils;
 using System;
-using System.Collections.Generic; using UnityEngine;
+using UnityEngine;
 namespace WaterGardensKoi {
  [BepInPlugin(Guid,"ArcaneDecor:WaterGardens:KoiFish","1.0.0")]
  [BepInDependency("lannenex.RunicLilyPads"),BepInDependency(Jotunn.Main.ModGuid)]

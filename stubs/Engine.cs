@@ -476,12 +476,6 @@ namespace UnityEngine.Rendering
     public enum GraphicsDeviceType { Null = 4, Vulkan = 21 }
 }
 
-namespace UnityEngine.SceneManagement
-{
-    /// <summary>The plug-in names this namespace and calls nothing in it.</summary>
-    public static class SceneManager { }
-}
-
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
