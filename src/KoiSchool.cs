@@ -51,7 +51,7 @@ public sealed class KoiSchool : MonoBehaviour {
   internal void ReadSettings() { var local = (GardenSettings)SettingsField.GetValue(Pond); Width = local.Width; Depth = local.Depth; float level = Surface(transform.position); Water = float.IsNegativeInfinity(level) ? transform.position.y - .15f : level; string raw = view.GetZDO().GetString("koi_settings_v1", ""); if (raw != lastOptions && KoiSettings.TryDecode(raw, out var parsed)) { Options = parsed; lastOptions = raw; Rebuild(); } }
   /// <summary>
   /// The allowed radius shrinks with fish length so the body stays within the rim; shapes 2 and 3
-  /// get a tighter factor. For example, Width 6, aspect 1, shape 1, length 0.44 gives 0.95 -
+  /// get a tighter factor. For example, Width 6, aspect 1, shape 0, length 0.44 gives 0.95 -
   /// 0.242/3 ≈ 0.87. Points beyond it are scaled back radially while keeping their height.
   /// </summary>
   internal Vector3 KeepInside(Vector3 point, int index) { var local = Local(point); float distance = (float)KoiMath.Distance(Pond.Shape, local.x, local.z, Width); float edge = Mathf.Clamp(.95f - Length(index) * .55f / (Width * .5f * (float)KoiMath.Aspect(Pond.Shape) * (Pond.Shape == 2 ? .6f : Pond.Shape == 3 ? .8f : 1)), .15f, .9f); if (distance <= edge) return point; local.x *= edge / distance; local.z *= edge / distance; var result = transform.position + Quaternion.Euler(0, transform.eulerAngles.y, 0) * local; result.y = point.y; return result; }
