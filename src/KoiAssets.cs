@@ -13,7 +13,7 @@ namespace WaterGardensKoi
         /// order must stay fixed.
         /// </summary>
         internal static readonly string[] Names = { "ogon", "sanke", "kohaku", "orange", "gold" };
-        private static readonly Data[] Cache = new Data[5];
+        private static readonly Data[] Cache = new Data[Names.Length];
         internal sealed class Data { internal Mesh Mesh; internal Material Material; }
         /// <summary>
         /// Bone pivots run from z 0.35 down to -0.45, matching KoiMath.BoneCoordinate so weights

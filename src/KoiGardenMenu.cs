@@ -11,8 +11,8 @@ namespace WaterGardensKoi
     internal sealed class KoiMenuBridge : MonoBehaviour
     {
         private static readonly FieldInfo FontField = AccessTools.Field(typeof(PondMenu), "font");
-        private static readonly FieldInfo Panel = AccessTools.Field(typeof(PondMenu), "panel");
-        private static readonly FieldInfo Canvas = AccessTools.Field(typeof(PondMenu), "canvas");
+        private static readonly FieldInfo PanelField = AccessTools.Field(typeof(PondMenu), "panel");
+        private static readonly FieldInfo CanvasField = AccessTools.Field(typeof(PondMenu), "canvas");
         private static TMP_FontAsset fallbackFont;
         internal static KoiMenuBridge Active;
         internal KoiSchool School;
@@ -45,10 +45,10 @@ namespace WaterGardensKoi
             KoiSchool school = pond.GetComponent<KoiSchool>();
             // Ponds without a school, or with a negative Shape, get no fish button.
             if (school == null || pond.Shape < 0) return;
-            RectTransform panel = (RectTransform)Panel.GetValue(menu);
+            RectTransform panel = (RectTransform)PanelField.GetValue(menu);
             // Added to the canvas so OnDisable runs when the menu is closed, which clears Active
             // and disposes the sub-menu.
-            KoiMenuBridge bridge = ((GameObject)Canvas.GetValue(menu)).AddComponent<KoiMenuBridge>();
+            KoiMenuBridge bridge = ((GameObject)CanvasField.GetValue(menu)).AddComponent<KoiMenuBridge>();
             bridge.School = school;
             // Works on a copy, so sliders change nothing on the school until the pond saves.
             bridge.Draft = school.Options.Copy();
@@ -90,7 +90,7 @@ namespace WaterGardensKoi
             // The parent pond panel still occupies the stock left column. Place the set at a
             // pond-linked, opposite-side column so its fixed Reset/Close buttons are reachable.
             expanded = new PondMenu(412f);
-            RectTransform panel = (RectTransform)Panel.GetValue(expanded);
+            RectTransform panel = (RectTransform)PanelField.GetValue(expanded);
             panel.anchoredPosition = new Vector2(616f, -16f);
             expanded.Heading("FISH", 18f, 30, 40f);
             float y = 78f;

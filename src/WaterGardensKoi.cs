@@ -94,7 +94,7 @@ namespace WaterGardensKoi {
  internal static class KoiMotion
  {
   internal static Quaternion Turn(Quaternion desired,KoiSchool school,int index)
-   => Quaternion.RotateTowards(school.fish[index].rotation,desired,120f*UnityEngine.Mathf.Min(Time.deltaTime,.05f));
+   => Quaternion.RotateTowards(school.fish[index].rotation,desired,120f*Mathf.Min(Time.deltaTime,.05f));
   internal static Vector3 Direction(Vector3 original,KoiSchool school,int index,Vector3 next)
   {
    Vector3 delta=next-school.fish[index].position;
@@ -114,7 +114,7 @@ namespace WaterGardensKoi {
     Vector3 b=p.transform.position;
     // Ignore players clearly above or below the school, or outside the pond.
     if(b.y>school.Water+.12f || b.y<school.Water-school.Depth-1.8f || !school.Inside(b,1f))continue;
-    float d=current.x-b.x,dz=current.z-b.z,dist=Mathf.Sqrt(d*d+dz*dz);
+    float dx=current.x-b.x,dz=current.z-b.z,dist=Mathf.Sqrt(dx*dx+dz*dz);
     if(dist>=1.6f)continue;
     // Below .025 the direction would be unstable, so fall back to a fixed per-index angle; 2.39996
     // radians is the golden angle, which spreads fish sharing a spot apart.
